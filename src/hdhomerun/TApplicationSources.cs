@@ -33,6 +33,24 @@ public class TApplicationSource
 		this.ChannelMapping = ChannelMapping;
 	}
 }
+public class TApplicationInfo
+{
+	public string Application;
+
+	public string Version;
+
+	public string InstallDir;
+
+	public string Executable;
+
+	public TApplicationInfo(string Application, string Version, string InstallDir, string Executable)
+	{
+		this.Application = Application;
+		this.Version = Version;
+		this.InstallDir = InstallDir;
+		this.Executable = Executable;
+	}
+}
 public class TApplicationSources
 {
 	public Dictionary<string, TApplicationInfo> InfoList;
@@ -48,6 +66,29 @@ public class TApplicationSources
 	private string DefaultBDAPIDFilterAtscCable;
 
 	private string DefaultBDAPIDFilterDvbtCable;
+
+	public TApplicationSources()
+	{
+		InfoList = new Dictionary<string, TApplicationInfo>();
+		Items = new List<TApplicationSource>();
+		DefaultApplication = "";
+		DefaultBDAPIDFilterAtscAntenna = "Enabled";
+		DefaultBDAPIDFilterAtscCable = "Enabled";
+		DefaultBDAPIDFilterDvbtAntenna = "Disabled";
+		DefaultBDAPIDFilterDvbtCable = "Disabled";
+		// The entry that Find falls back to when nothing else matches.
+		Items.Add(new TApplicationSource("", "Disabled", "", BdaDriver: false, "Disabled", "Normal", "Native"));
+		PopulateApplicationSourceList_ForTheRecord();
+		PopulateApplicationSourceList_GBPVR();
+		PopulateApplicationSourceList_JRiverMediaCenter();
+		PopulateApplicationSourceList_LiquidTV();
+		PopulateApplicationSourceList_MediaPortal();
+		PopulateApplicationSourceList_SageTV();
+		PopulateApplicationSourceList_TotalMedia();
+		PopulateApplicationSourceList_XBMCMediaCenter();
+		// Last, so an installed media center becomes the default application.
+		PopulateApplicationSourceList_WindowsMediaCenter();
+	}
 
 	public string UpgradeApplication(string Application)
 	{
@@ -291,5 +332,11 @@ public class TApplicationSources
 	{
 		PopulateApplicationInfoList_RegistryInstallDir("XBMC Media Center", "HKEY_CURRENT_USER\\Software\\XBMC", "", "XBMC.exe");
 		PopulateDefault("XBMC Media Center", "Disabled");
+	}
+
+	private void PopulateApplicationSourceList_WindowsMediaCenter()
+	{
+		PopulateApplicationInfoList_RegistryVersion("Windows Media Center", "HKEY_LOCAL_MACHINE\\SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Media Center", "Ident");
+		PopulateDefault("Windows Media Center", null);
 	}
 }

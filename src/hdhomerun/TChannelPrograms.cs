@@ -191,3 +191,11 @@ public class TChannelPrograms : ArrayList
 		Sort(new TChannelProgramsSortComparer());
 	}
 }
+public class TChannelProgramsSortComparer : IComparer
+{
+	// Ordinal order of the Sort keys, so the space-padded numbers sort as numbers.
+	public int Compare(object x, object y)
+	{
+		return string.CompareOrdinal(((TChannelProgram)x).Sort, ((TChannelProgram)y).Sort);
+	}
+}

@@ -112,6 +112,11 @@ public partial class THDHomeRunDeviceList : IDisposable
 
 	private void ReleaseResources()
 	{
+		foreach (THDHomeRunDevice device in DeviceList.Values)
+		{
+			device.Dispose();
+		}
+		DeviceList.Clear();
 	}
 
 	public ushort FoundErrorCode()

@@ -134,6 +134,27 @@ public class TWmcLineup
 		// False when nothing usable was found, so the caller does not store an empty lineup.
 		return Channels.Count > 0;
 	}
+
+	[return: MarshalAs(UnmanagedType.U1)]
+	public bool LoadGuideLineup(Lineup DbLineup)
+	{
+		LineupName = DbLineup.Name;
+		LineupType = DbLineup.LineupType;
+		foreach (Channel channel in DbLineup.UncachedChannels)
+		{
+			// Only channels with a service can be matched to a scan channel.
+			if (channel.Service == null)
+			{
+				continue;
+			}
+			TWmcLineupChannel lineupChannel = new TWmcLineupChannel();
+			lineupChannel.ServiceUid = channel.Service.GetUIdValue();
+			lineupChannel.GuideName = channel.CallSign;
+			lineupChannel.GuideNumber = (channel.SubNumber != 0) ? $"{channel.Number}.{channel.SubNumber}" : channel.Number.ToString();
+			Channels.Add(lineupChannel);
+		}
+		return Channels.Count > 0;
+	}
 }
 public partial class TWmcLineupState
 {

@@ -1,11 +1,6 @@
 using System;
 using Microsoft.Win32;
-using Microsoft.MediaCenter;
 using Microsoft.MediaCenter.Guide;
-using Microsoft.MediaCenter.Data;
-using Microsoft.MediaCenter.Listing;
-using Microsoft.MediaCenter.EPG.Model;
-using Microsoft.MediaCenter.Extensibility;
 
 namespace hdhomerun
 {
