@@ -31,9 +31,7 @@ public unsafe class TXmlString
 			return -1;
 		}
 		string closeTag = "</" + FieldName + ">";
-		// The closing tag is searched from SourceStart, not from the opening tag, so a closing tag
-		// that comes before the opening tag is still taken.
-		int end = Source.IndexOf(closeTag, SourceStart);
+		int end = Source.IndexOf(closeTag, start);
 		if (end < 0)
 		{
 			return -1;
@@ -90,8 +88,9 @@ public unsafe class TXmlOutput
 
 	public void OutputToFile(string Filename)
 	{
-		StreamWriter streamWriter = new StreamWriter(Filename);
-		streamWriter.Write(Output);
-		streamWriter.Close();
+		using (StreamWriter streamWriter = new StreamWriter(Filename))
+		{
+			streamWriter.Write(Output);
+		}
 	}
 }
