@@ -14,7 +14,7 @@ public unsafe class TXmlString
 	/// Returns the index just past the closing tag, or -1 when either tag is missing or lies at or
 	/// past SourceEnd. A SourceEnd of zero means the whole string.
 	/// </summary>
-	public unsafe int XmlFindField(int SourceStart, int SourceEnd, string FieldName, int* ResultStart, int* ResultEnd)
+	public int XmlFindField(int SourceStart, int SourceEnd, string FieldName, int* ResultStart, int* ResultEnd)
 	{
 		if (SourceEnd == 0)
 		{
@@ -45,7 +45,7 @@ public unsafe class TXmlString
 		return closeTag.Length + end;
 	}
 }
-public unsafe class TXmlOutput
+public class TXmlOutput
 {
 	private string Output;
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
-using System.Runtime.InteropServices;
 
 namespace hdhomerun;
 
@@ -22,7 +21,7 @@ public class TApplicationSource
 
 	public string ChannelMapping;
 
-	public TApplicationSource(string ModelFilter, string SourceType, string Application, [MarshalAs(UnmanagedType.U1)] bool BdaDriver, string BDAPIDFilter, string BDAVCTMode, string ChannelMapping)
+	public TApplicationSource(string ModelFilter, string SourceType, string Application, bool BdaDriver, string BDAPIDFilter, string BDAVCTMode, string ChannelMapping)
 	{
 		this.ModelFilter = ModelFilter;
 		this.SourceType = SourceType;

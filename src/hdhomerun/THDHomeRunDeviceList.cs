@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Runtime.InteropServices;
 using System.Threading;
 using Microsoft.Win32;
 
@@ -30,7 +29,7 @@ public unsafe class THDHomeRunDevice : IDisposable
 	/// The registry key path and the native device handle are both fixed at construction; the
 	/// handle is released only through Dispose.
 	/// </summary>
-	public unsafe THDHomeRunDevice(string Name, uint DeviceID, uint TunerIndex)
+	public THDHomeRunDevice(string Name, uint DeviceID, uint TunerIndex)
 	{
 		this.Name = Name;
 		this.DeviceID = DeviceID;
@@ -43,7 +42,7 @@ public unsafe class THDHomeRunDevice : IDisposable
 		hd = Module1.hdhomerun_device_create(DeviceID, 0u, TunerIndex, Module1.dbg);
 	}
 
-	private unsafe void DestroyDevice()
+	private void DestroyDevice()
 	{
 		hdhomerun_device_t* device = hd;
 		if (device != null)
@@ -52,7 +51,7 @@ public unsafe class THDHomeRunDevice : IDisposable
 		}
 	}
 
-	public unsafe void ResolveModel()
+	public void ResolveModel()
 	{
 		// The model is read once, and only after the device has been discovered, so later calls
 		// keep the first value found.
@@ -70,7 +69,7 @@ public unsafe class THDHomeRunDevice : IDisposable
 		}
 	}
 
-	protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+	protected virtual void Dispose(bool disposing)
 	{
 		if (disposing)
 		{
@@ -193,7 +192,7 @@ public partial class THDHomeRunDeviceList : IDisposable
 		DetectExecuteCleanup();
 	}
 
-	protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+	protected virtual void Dispose(bool disposing)
 	{
 		if (disposing)
 		{

@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using System.Runtime.InteropServices;
 using Microsoft.MediaCenter.Guide;
 using Microsoft.MediaCenter.Store;
 
@@ -92,7 +91,6 @@ public class TWmcLineup
 		return null;
 	}
 
-	[return: MarshalAs(UnmanagedType.U1)]
 	public bool LoadScanLineup(Lineup DbLineup)
 	{
 		LineupName = DbLineup.Name;
@@ -135,7 +133,6 @@ public class TWmcLineup
 		return Channels.Count > 0;
 	}
 
-	[return: MarshalAs(UnmanagedType.U1)]
 	public bool LoadGuideLineup(Lineup DbLineup)
 	{
 		LineupName = DbLineup.Name;
@@ -223,7 +220,6 @@ public partial class TWmcLineupState
 		return null;
 	}
 
-	[return: MarshalAs(UnmanagedType.U1)]
 	public bool Load(MergedLineup DbMergedLineup)
 	{
 		foreach (Channel channel in DbMergedLineup.UncachedChannels)

@@ -2,7 +2,6 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Runtime.InteropServices;
 using System.Security;
 using System.Text.RegularExpressions;
 using Microsoft.MediaCenter.Guide;
@@ -40,7 +39,6 @@ public partial class TWmcLineupState
 	/// Matches each scan channel to a guide channel by name, writes the matched ones to lineup.mxf
 	/// and has the media center's loader load it; true when the loader exits with 0.
 	/// </summary>
-	[return: MarshalAs(UnmanagedType.U1)]
 	protected bool UpdateWmcMxf()
 	{
 		TXmlOutput mxf = new TXmlOutput();
