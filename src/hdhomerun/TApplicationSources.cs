@@ -141,26 +141,22 @@ public class TApplicationSources
 	{
 		while (true)
 		{
-			using (List<TApplicationSource>.Enumerator enumerator = Items.GetEnumerator())
+			foreach (TApplicationSource source in Items)
 			{
-				while (enumerator.MoveNext())
+				if (source.SourceType == SourceType && source.Application == Application)
 				{
-					TApplicationSource source = enumerator.Current;
-					if (source.SourceType == SourceType && source.Application == Application)
+					if (Model != null)
 					{
-						if (Model != null)
-						{
-							// The first entry in list order whose filter is contained in the model
-							// wins, so insertion order decides between overlapping filters.
-							if (Model.Contains(source.ModelFilter))
-							{
-								return source;
-							}
-						}
-						else if (source.ModelFilter == "")
+						// The first entry in list order whose filter is contained in the model
+						// wins, so insertion order decides between overlapping filters.
+						if (Model.Contains(source.ModelFilter))
 						{
 							return source;
 						}
+					}
+					else if (source.ModelFilter == "")
+					{
+						return source;
 					}
 				}
 			}
@@ -193,7 +189,7 @@ public class TApplicationSources
 		// A non-null filter replaces all four defaults; null keeps the per-signal defaults.
 		if (BDAPIDFilter != null)
 		{
-			atscAntennaFilter = (atscCableFilter = (dvbtAntennaFilter = (dvbtCableFilter = BDAPIDFilter)));
+			atscAntennaFilter = atscCableFilter = dvbtAntennaFilter = dvbtCableFilter = BDAPIDFilter;
 		}
 		// Each application gets four entries, atsc and dvbt for antenna and cable, all with the
 		// Normal VCT mode and Native mapping; callers change a mapping afterwards through Find.

@@ -162,9 +162,9 @@ public class TChannelProgram
 		// string order follows numeric order, then name, then source. Example: 5.1 unfavored gives
 		// "ZN       5       1" followed by the name part. Z marks anything missing so it sorts
 		// after the present values.
-		string favoritePart = ((!FFavorite) ? "Z" : "F");
-		string numberPart = ((major != 0) ? string.Format("N{0,8:D}{1,8:D}", major, minor) : "Z");
-		string namePart = ((!string.Equals(FGuideName, "")) ? ("N" + FGuideName) : "Z");
+		string favoritePart = !FFavorite ? "Z" : "F";
+		string numberPart = (major != 0) ? string.Format("N{0,8:D}{1,8:D}", major, minor) : "Z";
+		string namePart = !string.Equals(FGuideName, "") ? "N" + FGuideName : "Z";
 		return favoritePart + numberPart + namePart + FSourceName;
 	}
 }

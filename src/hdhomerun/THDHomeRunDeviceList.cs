@@ -44,10 +44,9 @@ public unsafe class THDHomeRunDevice : IDisposable
 
 	private void DestroyDevice()
 	{
-		hdhomerun_device_t* device = hd;
-		if (device != null)
+		if (hd != null)
 		{
-			Module1.hdhomerun_device_destroy(device);
+			Module1.hdhomerun_device_destroy(hd);
 		}
 	}
 
@@ -57,10 +56,9 @@ public unsafe class THDHomeRunDevice : IDisposable
 		// keep the first value found.
 		if (null == Model && Discovered)
 		{
-			hdhomerun_device_t* device = hd;
-			if (device != null)
+			if (hd != null)
 			{
-				sbyte* modelStr = Module1.hdhomerun_device_get_model_str(device);
+				sbyte* modelStr = Module1.hdhomerun_device_get_model_str(hd);
 				if (modelStr != null)
 				{
 					Model = Module1.CStringToSystemString(modelStr);
@@ -97,7 +95,7 @@ public partial class THDHomeRunDeviceList : IDisposable
 	{
 		// Key format is the device ID as eight hex digits, a dash, then the tuner index, e.g.
 		// 1012ABCD-0; the Find overload rebuilds the same key.
-		string? name = $"{DeviceID:X8}-{TunerIndex}";
+		string name = $"{DeviceID:X8}-{TunerIndex}";
 		return AddDevice(name, DeviceID, TunerIndex);
 	}
 
@@ -132,7 +130,6 @@ public partial class THDHomeRunDeviceList : IDisposable
 		// The writer lock is taken even for lookups, so a Find waits while an iteration holds the
 		// lock.
 		Lock.AcquireWriterLock(-1);
-		value = null;
 		DeviceList.TryGetValue(Name, out value);
 		Lock.ReleaseWriterLock();
 		return value;
@@ -143,7 +140,6 @@ public partial class THDHomeRunDeviceList : IDisposable
 		THDHomeRunDevice value = null;
 		string key = $"{DeviceID:X8}-{TunerIndex}";
 		Lock.AcquireWriterLock(-1);
-		value = null;
 		DeviceList.TryGetValue(key, out value);
 		Lock.ReleaseWriterLock();
 		return value;

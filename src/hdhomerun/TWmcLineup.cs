@@ -25,11 +25,10 @@ public class TWmcLineupChannel
 
 	public TWmcLineupChannel()
 	{
-		string empty = "";
-		ServiceUid = empty;
-		GuideNumber = empty;
-		GuideName = empty;
-		ScanMatchName = empty;
+		ServiceUid = "";
+		GuideNumber = "";
+		GuideName = "";
+		ScanMatchName = "";
 		Frequency = 0;
 		ProgramNumber = 0;
 		Enable = false;
@@ -48,10 +47,9 @@ public class TWmcLineup
 
 	public TWmcLineup()
 	{
-		string empty = "";
-		LineupUid = empty;
-		LineupType = empty;
-		LineupName = empty;
+		LineupUid = "";
+		LineupType = "";
+		LineupName = "";
 		Channels = new ArrayList();
 	}
 
