@@ -118,7 +118,7 @@ public partial class THDHomeRunDeviceList : IDisposable
 
 	public ushort FoundErrorCode()
 	{
-		Lock.AcquireReaderLock(-1);
+		Lock.AcquireReaderLock(Timeout.Infinite);
 		ushort foundErrorCode = FFoundErrorCode;
 		Lock.ReleaseReaderLock();
 		return foundErrorCode;
@@ -129,7 +129,7 @@ public partial class THDHomeRunDeviceList : IDisposable
 		THDHomeRunDevice value = null;
 		// The writer lock is taken even for lookups, so a Find waits while an iteration holds the
 		// lock.
-		Lock.AcquireWriterLock(-1);
+		Lock.AcquireWriterLock(Timeout.Infinite);
 		DeviceList.TryGetValue(Name, out value);
 		Lock.ReleaseWriterLock();
 		return value;
@@ -139,7 +139,7 @@ public partial class THDHomeRunDeviceList : IDisposable
 	{
 		THDHomeRunDevice value = null;
 		string key = $"{DeviceID:X8}-{TunerIndex}";
-		Lock.AcquireWriterLock(-1);
+		Lock.AcquireWriterLock(Timeout.Infinite);
 		DeviceList.TryGetValue(key, out value);
 		Lock.ReleaseWriterLock();
 		return value;

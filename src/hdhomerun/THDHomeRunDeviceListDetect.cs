@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
+using System.Threading;
 using Microsoft.Win32;
 
 namespace hdhomerun;
@@ -37,7 +38,7 @@ public unsafe partial class THDHomeRunDeviceList
 
 	protected void DetectExecuteEntry()
 	{
-		Lock.AcquireWriterLock(-1);
+		Lock.AcquireWriterLock(Timeout.Infinite);
 	}
 
 	protected void DetectExecuteDiscover()
@@ -122,7 +123,7 @@ public unsafe partial class THDHomeRunDeviceList
 	/// </summary>
 	public THDHomeRunDevice IterateFirst()
 	{
-		Lock.AcquireWriterLock(-1);
+		Lock.AcquireWriterLock(Timeout.Infinite);
 		DeviceEnum = DeviceList.Values.GetEnumerator();
 		return IterateNext();
 	}
