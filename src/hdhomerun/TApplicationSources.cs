@@ -208,8 +208,8 @@ public class TApplicationSources
 		}
 		// Registry paths may be quoted or end in a backslash; both are stripped before the file
 		// name is appended.
-		installDir = installDir.Trim("\"".ToCharArray());
-		installDir = installDir.TrimEnd("\\".ToCharArray());
+		installDir = installDir.Trim('"');
+		installDir = installDir.TrimEnd('\\');
 		Filename = installDir + "\\" + Filename;
 		if (!File.Exists(Filename))
 		{
@@ -231,7 +231,7 @@ public class TApplicationSources
 		{
 			return null;
 		}
-		filename = filename.Trim("\"".ToCharArray());
+		filename = filename.Trim('"');
 		if (!File.Exists(filename))
 		{
 			return null;
@@ -239,19 +239,15 @@ public class TApplicationSources
 		string installDir = filename;
 		// Removes InstallDirDepth path segments from the file path, e.g. depth 1 turns
 		// C:\A\B\svc.exe into C:\A\B. Returns null if the path runs out of separators first.
-		if (InstallDirDepth != 0)
+		while (InstallDirDepth != 0)
 		{
-			do
+			InstallDirDepth = InstallDirDepth - 1;
+			int separator = installDir.LastIndexOf('\\');
+			if (separator <= 0)
 			{
-				InstallDirDepth = InstallDirDepth - 1;
-				int separator = installDir.LastIndexOf('\\');
-				if (separator <= 0)
-				{
-					return null;
-				}
-				installDir = installDir.Substring(0, separator);
+				return null;
 			}
-			while (InstallDirDepth != 0);
+			installDir = installDir.Substring(0, separator);
 		}
 		TApplicationInfo applicationInfo = new TApplicationInfo(Application, FileVersionInfo.GetVersionInfo(filename).FileVersion, installDir, null);
 		InfoList.Add(Application, applicationInfo);
